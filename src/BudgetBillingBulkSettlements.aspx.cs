@@ -1,9 +1,6 @@
 using System;
-using Welririx.Core.AccessControl;
 using Welririx.Core.Data;
-using Welririx.Core.Messaging;
 using Welririx.UI.Web;
-using Welririx.UI.Web.Attributes;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
 

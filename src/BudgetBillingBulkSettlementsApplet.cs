@@ -1,10 +1,7 @@
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
-using Welririx.Core.ErrorHandling;
-using Welririx.Core.Messaging;
 using Welririx.UI.Web;
-using Welririx.UI.Web.Attributes;
 using Welririx.UI.Web.Events;
 using System.Collections.Generic;
 

@@ -14,7 +14,6 @@ using Welririx.UI;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Events;
 using Welririx.UI.Web.Controls;
-using Welririx.Utility.Exceptions;
 
 namespace Welririx.Billing
 {

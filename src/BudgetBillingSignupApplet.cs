@@ -1,11 +1,7 @@
 using Welririx.Core;
 using Welririx.Core.Business;
 using Welririx.Core.Data;
-using Welririx.Core.ErrorHandling;
-using Welririx.Core.Messaging;
-using Welririx.Core.Security.Authorization;
 using Welririx.UI.Web;
-using Welririx.UI.Web.Attributes;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;
 using System;

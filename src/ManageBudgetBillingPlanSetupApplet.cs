@@ -5,7 +5,6 @@ using System.Web.UI.WebControls;
 
 using Welririx.Core;
 using Welririx.Core.Business;
-using Welririx.Core.Date;
 using Welririx.UI.Web;
 using Welririx.UI.Web.Controls;
 using Welririx.UI.Web.Events;

@@ -1,0 +1,21 @@
+-- A few rows of the other modules' tables, so that the host can be tried.
+INSERT INTO Employee (EmployeeID, Name) VALUES ('E100', 'Smith'), ('E200', 'Jones');
+INSERT INTO AccountGroup (Code) VALUES ('G1'), ('G2');
+INSERT INTO SubGroup (Code) VALUES ('S1');
+INSERT INTO AccountClass (Code) VALUES ('RES'), ('COM');
+INSERT INTO AccountArea (Code) VALUES ('NORTH');
+INSERT INTO BillingCycle (Code) VALUES ('C01');
+INSERT INTO BillType (BillType, Description, IsEnrollmentDefault) VALUES ('REG', 'Regular', true), ('BB', 'Budget', false);
+INSERT INTO CorrespondenceProcessSetup (Name, CorrespondenceType) VALUES ('Removal warning letter', 'BPBSt'), ('Removal letter', 'BPBSn');
+INSERT INTO Formula (EventName, Name, Expression) VALUES
+	('BudgetedAmountFormula', 'AVG110', '[AverageBill] * 1.1'),
+	('EnrollmentEligibilityFormula', 'GOODCREDIT', 'IIF([CreditRating] >= 600, 1, 0)');
+INSERT INTO Account (AccountKey, AccountNumber, AccountStatus, AcctClass, BillingCycle, AcctGrp, AcctSubGrp, AcctArea, CreditRating, TotalBalance, PastDueBalance)
+	OVERRIDING SYSTEM VALUE VALUES
+	(1001, '1001-RES', 'A', 'RES', 'C01', 'G1', 'S1', 'NORTH', 700, 240.00, 0),
+	(1002, '1002-RES', 'A', 'RES', 'C01', 'G1', 'S1', 'NORTH', 650, 80.00, 0),
+	(1003, '1003-COM', 'I', 'COM', 'C01', 'G2', 'S1', 'NORTH', 500, 0, 0),
+	(1004, '1004-RES', 'A', 'RES', 'C01', 'G1', 'S1', 'NORTH', 550, 900.00, 450.00);
+INSERT INTO Bill (AccountKey, BillNumber, BillDate, Amount)
+SELECT 1001, 'B1001-' || m, date_trunc('month', CURRENT_DATE)::date - (m || ' months')::interval, 100 + 10 * (m % 4)
+FROM generate_series(1, 12) AS m;
