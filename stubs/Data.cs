@@ -270,11 +270,14 @@ namespace Welririx.Core.Data.Paging
 	{
 		private readonly string select;
 		private readonly string where;
+		private readonly object[] values;
 
-		public FreeFormPager(string select, string where)
+		/// <summary>A pager over the select and WHERE text, whose values are @p0, @p1, ...</summary>
+		public FreeFormPager(string select, string where, params object[] values)
 		{
 			this.select = select;
 			this.where = where;
+			this.values = values;
 			OrderBy = string.Empty;
 		}
 
@@ -298,7 +301,7 @@ namespace Welririx.Core.Data.Paging
 				BeforePage(this, new PagerEventArgs(this));
 			}
 			string sql = select + (string.IsNullOrWhiteSpace(where) ? string.Empty : " WHERE " + where) + OrderBy;
-			Table.DataTable = DataProvider.Current.Query(sql);
+			Table.DataTable = DataProvider.Current.Query(sql, values);
 			if (AfterPage != null)
 			{
 				AfterPage(this, new PagerEventArgs(this));

@@ -354,7 +354,7 @@ namespace Welririx.UI.Web
 				{
 					continue;
 				}
-				int score = parameters.Where((p, i) => args[i] != null && p.ParameterType == args[i].GetType()).Count();
+				int score = parameters.Where((p, i) => args[i] == null ? p.ParameterType != typeof(object) : p.ParameterType == args[i].GetType()).Count();
 				if (score > bestScore)
 				{
 					best = method;
@@ -429,7 +429,7 @@ namespace Welririx.UI.Web
 			string text = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(url)));
 			Match inherits = Regex.Match(text, @"<%@\s*(?:Page|Control)\b[^%]*?Inherits\s*=\s*""([^""]+)""");
 			Type type = inherits.Success ? ServerApplication.FindType(inherits.Groups[1].Value) : null;
-			Control root = type == null ? new Page() : (Control)Activator.CreateInstance(type);
+			Control root = type != null ? (Control)Activator.CreateInstance(type) : Regex.IsMatch(text, @"<%@\s*Control\b") ? new UserControl() : (Control)new Page();
 			string body = Regex.Replace(text, "<%.*?%>", string.Empty, RegexOptions.Singleline);
 			Build(root, XElement.Parse("<view xmlns:wx=\"wx\" xmlns:asp=\"asp\">" + body + "</view>"));
 			for (Type t = root.GetType(); t != null && t.Assembly != typeof(Control).Assembly; t = t.BaseType)
@@ -470,6 +470,10 @@ namespace Welririx.UI.Web
 					SetProperties(control, child.Attributes());
 					parent.Controls.Add(control);
 					Build(control, child);
+					if (control is UserControlContainer && child.Attribute("Src") != null)
+					{
+						control.Controls.Add(LoadView(child.Attribute("Src").Value));
+					}
 				}
 			}
 		}
@@ -690,7 +694,9 @@ namespace Welririx.UI.Web
 			WebControl web = (WebControl)control;
 			if (control is Tree)
 			{
-				((Tree)control).State = value as TreeSelectionState ?? new TreeSelectionState();
+				TreeSelectionState state = ((Tree)control).State;
+				state.SelectedNodeIds.Clear();
+				state.SelectedNodeIds.AddRange(((TreeSelectionState)value).SelectedNodeIds);
 				return;
 			}
 			if (control is ListControl)
@@ -759,8 +765,10 @@ namespace Welririx.UI.Web
 			}
 			foreach (WebControl control in All().OfType<WebControl>().Where(c => c.ID != null && !(c is GroupArea) && !(c is UserControlContainer)))
 			{
+				string events = string.Join(", ", control.Attributes.Keys.Cast<string>().Where(k => k.StartsWith("On")).Select(k => control.Attributes[k]));
 				string flags = (control.Enabled ? string.Empty : " disabled") + (control.Visible && control.Style["display"] != "none" ? string.Empty : " hidden")
-					+ (string.Equals(control.Attributes["Required"], "true", StringComparison.OrdinalIgnoreCase) ? " required" : string.Empty);
+					+ (string.Equals(control.Attributes["Required"], "true", StringComparison.OrdinalIgnoreCase) ? " required" : string.Empty)
+					+ (events.Length > 0 ? " -> " + events : string.Empty);
 				if (control is Grid)
 				{
 					DescribeGrid(text, (Grid)control, flags);
@@ -771,13 +779,11 @@ namespace Welririx.UI.Web
 				}
 				else if (control is TextBox || control is System.Web.UI.WebControls.CheckBox || control is ListControl)
 				{
-					string label = control is System.Web.UI.WebControls.CheckBox ? " " + ((System.Web.UI.WebControls.CheckBox)control).Text : string.Empty;
-					text.AppendFormat("  {0} = {1}{2}{3}{4}", control.ID, Binder.Format(GetValue(control)), flags, label, Environment.NewLine);
+					text.AppendFormat("  {0} = {1}{2}{3}", control.ID, Binder.Format(GetValue(control)), flags, Environment.NewLine);
 				}
 				else
 				{
-					string events = string.Join(", ", control.Attributes.Keys.Cast<string>().Where(k => k.StartsWith("On")).Select(k => control.Attributes[k]));
-					text.AppendFormat("  {0} [{1}]{2}{3}{4}", control.ID, control.GetType().Name, flags, events.Length > 0 ? " -> " + events : string.Empty, Environment.NewLine);
+					text.AppendFormat("  {0} [{1}]{2}{3}", control.ID, control.GetType().Name, flags, Environment.NewLine);
 				}
 			}
 			foreach (KeyValuePair<string, Chart> chart in Charts)

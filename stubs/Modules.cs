@@ -60,6 +60,77 @@ namespace Welririx.Core.Correspondence
 
 		Result LoadByKey();
 	}
+
+	/// <summary>A correspondence (notice) setup of the correspondence module.</summary>
+	public class CorrespondenceProcessSetup : ICorrespondenceProcessSetup
+	{
+		public CorrespondenceProcessSetup()
+		{
+			Name = NullDefault.StringDefault;
+		}
+
+		public int CorrespondenceProcessSetupKey { get; set; }
+
+		public string Name { get; private set; }
+
+		public string CorrespondenceType { get; private set; }
+
+		public Result LoadByKey()
+		{
+			DataTable rows = DataProvider.Current.Query("SELECT Name, CorrespondenceType FROM CorrespondenceProcessSetup WHERE CorrespondenceProcessSetupKey = @p0", CorrespondenceProcessSetupKey);
+			if (rows.Rows.Count == 0)
+			{
+				return new Result(this, 0, ResultSeverity.NoDataFound, "No correspondence setup " + CorrespondenceProcessSetupKey);
+			}
+			Name = (string)rows.Rows[0][0];
+			CorrespondenceType = (string)rows.Rows[0][1];
+			return Result.Success;
+		}
+
+		/// <summary>Sends the notice to an account: a row of the Correspondence table, dated today.</summary>
+		public Result Send(int accountKey)
+		{
+			DataProvider.Current.Execute("INSERT INTO Correspondence (CorrespondenceProcessSetupKey, AccountKey, SentDate) VALUES (@p0, @p1, @p2)", CorrespondenceProcessSetupKey, accountKey, DateTime.Today);
+			return Result.Success;
+		}
+	}
+}
+
+namespace Welririx.EventMaintenance
+{
+	using Welririx.Core.Business;
+
+	/// <summary>A formula of the formulas module (table Formula); a key above 1 means one is set.</summary>
+	public class FormulaHandler : IFormulaHandler
+	{
+		public FormulaHandler()
+		{
+			Clear();
+		}
+
+		public int HandlerKey { get; set; }
+
+		public string HandlerDisplayName { get; set; }
+
+		public Result Clear()
+		{
+			HandlerKey = NullDefault.IntDefault;
+			HandlerDisplayName = NullDefault.StringDefault;
+			return Result.Success;
+		}
+
+		/// <summary>Loads the formula of the key (none for a key of 1 or less).</summary>
+		public Result Load(int key)
+		{
+			Clear();
+			HandlerKey = key;
+			if (key > 1)
+			{
+				HandlerDisplayName = Converter.CastToString(DataProvider.Current.Scalar("SELECT Name FROM Formula WHERE FormulaKey = @p0", key));
+			}
+			return Result.Success;
+		}
+	}
 }
 
 namespace Welririx.Resources

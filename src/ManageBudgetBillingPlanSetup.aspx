@@ -1,0 +1,6 @@
+<%@ Page Language="C#" %>
+<%@ Register TagPrefix="wx" Namespace="Welririx.UI.Web.Controls" Assembly="Welririx.Framework" %>
+<html><body><form runat="server">
+	<wx:Tree ID="trPlanSetups" runat="server" OnNodeClick="OnClickSetupNode" />
+	<wx:UserControlContainer ID="uccInformation" runat="server" Src="ManageBudgetBillingPlanSetupInformation.ascx" />
+</form></body></html>

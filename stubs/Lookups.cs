@@ -1,0 +1,84 @@
+// Stand-ins for the other modules' lookup popups the budget billing applets open: formulas
+// (formulas module), correspondence setups (correspondence module) and bill types (bill types
+// module). Each lists its rows in the grid gdLookup and closes with the chosen row as its caller
+// reads it. Not the vendor's code.
+using Welririx.Core;
+using Welririx.Core.Data.Paging;
+using Welririx.UI.Web;
+using Welririx.UI.Web.Controls;
+
+namespace Welririx.UI.Web
+{
+	public abstract class LookupApplet : ChildVisualApplet
+	{
+		private string select;
+		private object[] values;
+
+		protected Result Open(string title, string select, params object[] values)
+		{
+			this.select = select;
+			this.values = values;
+			return OpenModalWindow(PageUrl, 500, 400, title);
+		}
+
+		protected override Result InitialLoad()
+		{
+			FindControl<Grid>("gdLookup").AddData(new FreeFormPager(select, string.Empty, values));
+			return Result.Success;
+		}
+
+		/// <summary>The values the popup closes with for the chosen row.</summary>
+		protected abstract object[] Chosen(GridState rows);
+
+		public Result OnClickSelect()
+		{
+			GridState rows = (GridState)GetControlValue("gdLookup");
+			return rows.SelectedRows.Count == 0 ? new Result(this, 1, ResultSeverity.Error, "Select a row.") : CloseModalView(true, Chosen(rows));
+		}
+	}
+}
+
+namespace Welririx.EventMaintenance
+{
+	/// <summary>The formulas of an event.</summary>
+	public class FormulaPopupApplet : LookupApplet
+	{
+		protected override string PageUrl
+		{
+			get { return PagePath + "/FormulaPopup.aspx"; }
+		}
+
+		public Result InitView(bool isSelection, string componentMoniker, string eventName, int formulaKey, string title, int x, int y, int z)
+		{
+			return Open(title, "SELECT FormulaKey, Name, Expression FROM Formula WHERE EventName = @p0 ORDER BY Name", eventName);
+		}
+
+		protected override object[] Chosen(GridState rows)
+		{
+			return new[] { rows.SelectedRows[0].Cells["FormulaKey"].Value, rows.SelectedRows[0].Cells["Name"].Value };
+		}
+	}
+}
+
+namespace Welririx.Core.Correspondence
+{
+	/// <summary>The correspondence setups; filter 9 lists the removal notice types (BPBSt, BPBSn).</summary>
+	public class CorrespondenceSetupLookupApplet : LookupApplet
+	{
+		protected override string PageUrl
+		{
+			get { return PagePath + "/CorrespondenceSetupLookup.aspx"; }
+		}
+
+		public Result InitView(bool isSelection, int correspondenceProcessSetupKey, int filter)
+		{
+			return Open("Correspondence Setups", "SELECT CorrespondenceProcessSetupKey, Name, CorrespondenceType FROM CorrespondenceProcessSetup"
+				+ (filter == 9 ? " WHERE CorrespondenceType IN ('BPBSt', 'BPBSn')" : string.Empty) + " ORDER BY Name");
+		}
+
+		protected override object[] Chosen(GridState rows)
+		{
+			return new[] { rows.SelectedRows[0].Cells["CorrespondenceProcessSetupKey"].Value };
+		}
+	}
+}
