@@ -231,4 +231,59 @@ namespace Welririx.Billing
 	public interface ICycle : ICodeTableEntry
 	{
 	}
+
+	/// <summary>An entry of an account code table; an unknown code loads no data.</summary>
+	public abstract class CodeTableEntry : ICodeTableEntry
+	{
+		private readonly string table;
+
+		protected CodeTableEntry(string table)
+		{
+			this.table = table;
+			Code = NullDefault.StringDefault;
+		}
+
+		public string Code { get; set; }
+
+		public Result LoadByKey()
+		{
+			return DataProvider.Current.Scalar("SELECT Code FROM " + table + " WHERE Code = @p0", Code) == null
+				? new Result(this, 0, ResultSeverity.NoDataFound, "No " + table + " " + Code) : Result.Success;
+		}
+	}
+
+	public class AccountGroup : CodeTableEntry, IAccountGroup
+	{
+		public AccountGroup() : base("AccountGroup")
+		{
+		}
+	}
+
+	public class SubGroup : CodeTableEntry, ISubGroup
+	{
+		public SubGroup() : base("SubGroup")
+		{
+		}
+	}
+
+	public class AccountClass : CodeTableEntry, IClass
+	{
+		public AccountClass() : base("AccountClass")
+		{
+		}
+	}
+
+	public class AccountArea : CodeTableEntry, IArea
+	{
+		public AccountArea() : base("AccountArea")
+		{
+		}
+	}
+
+	public class BillingCycle : CodeTableEntry, ICycle
+	{
+		public BillingCycle() : base("BillingCycle")
+		{
+		}
+	}
 }
