@@ -671,9 +671,9 @@ namespace Welririx.Billing
       {
         string buttonPressedValue = (Converter.CastToString(buttonPressed[0]));
 
-        // The compared strings are the labels of the buttons pressed, "Override" here and "Ok" for
+        // The compared strings are the labels of the buttons pressed, "Yes" here and "Ok" for
         // the formula prompt; any other button, such as No, ends with nothing enrolled.
-        if (buttonPressedValue.Equals("Override"))
+        if (buttonPressedValue.Equals("Yes"))
         {
           result = ProceedToEnroll();
         }

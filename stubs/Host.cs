@@ -51,7 +51,7 @@ namespace Welririx.UI.Web
 			get { return commands.Select(c => c.ToString()).ToList(); }
 		}
 
-		/// <summary>The message boxes waiting for an answer, oldest first.</summary>
+		/// <summary>The message boxes waiting for an answer, newest last.</summary>
 		public IList<string> MessageBoxes
 		{
 			get { return boxes.Select(b => b.ToString()).ToList(); }
@@ -113,12 +113,12 @@ namespace Welririx.UI.Web
 			});
 		}
 
-		/// <summary>Answers the oldest open message box with one of its buttons.</summary>
+		/// <summary>Answers the newest open message box (the one on top) with one of its buttons.</summary>
 		public Result Answer(string button)
 		{
 			return Call(() =>
 			{
-				CmdShowMessageBox box = boxes.FirstOrDefault();
+				CmdShowMessageBox box = boxes.LastOrDefault();
 				string label = box == null ? null : box.Buttons.FirstOrDefault(b => b.Equals(button, StringComparison.OrdinalIgnoreCase));
 				if (label == null)
 				{
@@ -230,7 +230,7 @@ namespace Welririx.UI.Web
 		/// <summary>What the current view shows, as text.</summary>
 		public string Show()
 		{
-			return Current == null ? "no window is open" : Current.Describe() + string.Concat(boxes.Select(b => "  waiting: " + b + Environment.NewLine));
+			return Current == null ? "no window is open" + Environment.NewLine : Current.Describe() + string.Concat(boxes.Select(b => "  waiting: " + b + Environment.NewLine));
 		}
 		#endregion
 
@@ -393,7 +393,7 @@ namespace Welririx.UI.Web
 			window.Applet.CleanUp();
 			windows.Remove(window);
 			boxes.RemoveAll(b => b.Window == window);
-			commands.Add(new CmdOpenWindow("close " + window.Url));
+			commands.Add(new CmdOpenWindow("close " + window.Url + (values != null && values.Length > 0 ? " with " + string.Join(", ", values) : string.Empty)));
 			return window.OnClose == null ? Result.Success : window.OnClose(values ?? new object[0]);
 		}
 

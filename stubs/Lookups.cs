@@ -82,3 +82,25 @@ namespace Welririx.Core.Correspondence
 		}
 	}
 }
+
+namespace Welririx.Billing
+{
+	/// <summary>The bill types; closes with the grid state, whose selected row has BillType and BillTypeKey.</summary>
+	public class TransactionLookupBillTypePopupApplet : LookupApplet
+	{
+		protected override string PageUrl
+		{
+			get { return PagePath + "/BillTypeLookup.aspx"; }
+		}
+
+		public Result InitView(string currentBillType)
+		{
+			return Open("Bill Types", "SELECT BillTypeKey, BillType, Description FROM BillType ORDER BY BillType");
+		}
+
+		protected override object[] Chosen(GridState rows)
+		{
+			return new object[] { rows };
+		}
+	}
+}

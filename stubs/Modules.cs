@@ -2,7 +2,9 @@
 // bills, bill types, employees, account code tables, correspondence setups, comments and formulas.
 // Small working replacements over their own tables (stubs/modules.sql). Not the vendor's code.
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Linq.Expressions;
 using Welririx.Core;
 using Welririx.Core.Data;
@@ -119,6 +121,24 @@ namespace Welririx.EventMaintenance
 			return Result.Success;
 		}
 
+		/// <summary>
+		/// The formula's value for an account: its expression over the account's figures [TotalBalance],
+		/// [PastDueBalance], [CreditRating] and [AverageBill] (its last 12 bills), computed by DataTable.
+		/// </summary>
+		public Result Evaluate(int accountKey, out decimal value)
+		{
+			DataRow figures = DataProvider.Current.Query("SELECT a.TotalBalance, a.PastDueBalance, a.CreditRating, "
+				+ "COALESCE((SELECT AVG(Amount) FROM (SELECT Amount FROM Bill WHERE AccountKey = a.AccountKey ORDER BY BillDate DESC LIMIT 12) b), 0) AS AverageBill "
+				+ "FROM Account a WHERE a.AccountKey = @p0", accountKey).Rows[0];
+			string expression = Converter.CastToString(DataProvider.Current.Scalar("SELECT Expression FROM Formula WHERE FormulaKey = @p0", HandlerKey));
+			foreach (DataColumn figure in figures.Table.Columns)
+			{
+				expression = System.Text.RegularExpressions.Regex.Replace(expression, @"\[" + figure.ColumnName + @"\]", Convert.ToString(figures[figure], System.Globalization.CultureInfo.InvariantCulture), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+			}
+			value = Convert.ToDecimal(new DataTable().Compute(expression, null));
+			return Result.Success;
+		}
+
 		/// <summary>Loads the formula of the key (none for a key of 1 or less).</summary>
 		public Result Load(int key)
 		{
@@ -168,6 +188,8 @@ namespace Welririx.Resources
 
 namespace Welririx.Billing
 {
+	using Welririx.Core.Business;
+
 	public interface IAccount
 	{
 		int AccountKey { get; set; }
@@ -187,9 +209,73 @@ namespace Welririx.Billing
 		Closed = 'C',
 	}
 
+	/// <summary>An account of the accounts module (table Account).</summary>
+	public class Account : IAccount
+	{
+		public Account()
+		{
+			AccountNumber = AccountStatus = BlngStat = DelinquencyFlag = NullDefault.StringDefault;
+		}
+
+		public int AccountKey { get; set; }
+
+		public string AccountNumber { get; set; }
+
+		/// <summary>The one-letter status (see AccountStatus).</summary>
+		public string AccountStatus { get; set; }
+
+		/// <summary>The billing status; "B" while a bill run is under way.</summary>
+		public string BlngStat { get; set; }
+
+		public string DelinquencyFlag { get; set; }
+
+		public int CreditRating { get; set; }
+
+		public decimal TotalBalance { get; set; }
+
+		public decimal PastDueBalance { get; set; }
+
+		public Result Load()
+		{
+			DataTable rows = DataProvider.Current.Query("SELECT * FROM Account WHERE AccountKey = @p0", AccountKey);
+			if (rows.Rows.Count == 0)
+			{
+				return new Result(this, 0, ResultSeverity.NoDataFound, "No account " + AccountKey);
+			}
+			DataRow row = rows.Rows[0];
+			AccountNumber = (string)row["AccountNumber"];
+			AccountStatus = ((string)row["AccountStatus"]).Trim();
+			BlngStat = (string)row["BlngStat"];
+			DelinquencyFlag = ((string)row["DelinquencyFlag"]).Trim();
+			CreditRating = (int)row["CreditRating"];
+			TotalBalance = (decimal)row["TotalBalance"];
+			PastDueBalance = (decimal)row["PastDueBalance"];
+			return Result.Success;
+		}
+	}
+
 	public interface IBill
 	{
 		DateTime BillDate { get; }
+	}
+
+	/// <summary>A bill of the bills module: the period's actual charges (Amount) and, for a budget
+	/// billed bill, its plan and the budgeted amount billed.</summary>
+	public class Bill : IBill
+	{
+		public int BillKey { get; set; }
+
+		public int AccountKey { get; set; }
+
+		public string BillNumber { get; set; }
+
+		public DateTime BillDate { get; set; }
+
+		public decimal Amount { get; set; }
+
+		public int BudgetBillingPlanKey { get; set; }
+
+		public decimal BudgetedAmount { get; set; }
 	}
 
 	public interface IBillCollection
@@ -197,11 +283,109 @@ namespace Welririx.Billing
 		Result SetOrderBy<T>(Expression<Func<T, OrderBy>> orderBy);
 	}
 
+	/// <summary>Bills of an account or of a budget billing plan, newest first unless ordered otherwise.</summary>
+	public class BillCollection : List<Bill>, IBillCollection
+	{
+		/// <summary>Loads the bills whose column (AccountKey or BudgetBillingPlanKey) is the key.</summary>
+		public Result Load(string column, int key)
+		{
+			Clear();
+			foreach (DataRow row in DataProvider.Current.Query("SELECT * FROM Bill WHERE " + column + " = @p0 ORDER BY BillDate DESC", key).Rows)
+			{
+				Add(new Bill
+				{
+					BillKey = (int)row["BillKey"],
+					AccountKey = (int)row["AccountKey"],
+					BillNumber = (string)row["BillNumber"],
+					BillDate = (DateTime)row["BillDate"],
+					Amount = (decimal)row["Amount"],
+					BudgetBillingPlanKey = Converter.CastToInt(row["BudgetBillingPlanKey"]),
+					BudgetedAmount = Converter.ConvertToDecimal(row["BudgetedAmount"]),
+				});
+			}
+			return Result.Success;
+		}
+
+		public Result SetOrderBy<T>(Expression<Func<T, OrderBy>> orderBy)
+		{
+			Func<T, OrderBy> criterion = orderBy.Compile();
+			List<Bill> ordered = this.OrderBy(b => criterion((T)(object)b).Member).ToList();
+			if (criterion((T)(object)new Bill()).Descending)
+			{
+				ordered.Reverse();
+			}
+			Clear();
+			AddRange(ordered);
+			return Result.Success;
+		}
+	}
+
 	public interface IBillType
 	{
 		string BillType { get; set; }
 
 		int BillTypeKey { get; set; }
+	}
+
+	/// <summary>A bill type of the bill types module (table BillType).</summary>
+	public class BillTypeSetup : IBillType
+	{
+		public BillTypeSetup()
+		{
+			BillType = NullDefault.StringDefault;
+		}
+
+		public string BillType { get; set; }
+
+		public int BillTypeKey { get; set; }
+
+		/// <summary>The bill type flagged as the enrollment default, or null.</summary>
+		public static BillTypeSetup EnrollmentDefault()
+		{
+			DataTable rows = DataProvider.Current.Query("SELECT BillType, BillTypeKey FROM BillType WHERE IsEnrollmentDefault");
+			return rows.Rows.Count == 0 ? null : new BillTypeSetup { BillType = (string)rows.Rows[0][0], BillTypeKey = (int)rows.Rows[0][1] };
+		}
+
+		public Result LoadByKey()
+		{
+			BillType = Converter.CastToString(DataProvider.Current.Scalar("SELECT BillType FROM BillType WHERE BillTypeKey = @p0", BillTypeKey));
+			return Result.Success;
+		}
+
+		/// <summary>Takes the key of the bill type code typed (0 for none or an unknown code).</summary>
+		public Result LoadByCode()
+		{
+			BillTypeKey = Converter.CastToInt(DataProvider.Current.Scalar("SELECT BillTypeKey FROM BillType WHERE BillType = @p0", BillType ?? string.Empty));
+			return Result.Success;
+		}
+	}
+
+	/// <summary>The comments module's text of an owner (table Comments).</summary>
+	public class Comments : IComments
+	{
+		private readonly string ownerType;
+
+		public Comments(string ownerType)
+		{
+			this.ownerType = ownerType;
+			Text = NullDefault.StringDefault;
+		}
+
+		public int OwnerKey { get; set; }
+
+		public string Text { get; set; }
+
+		public Result Load()
+		{
+			Text = Converter.CastToString(DataProvider.Current.Scalar("SELECT Text FROM Comments WHERE OwnerType = @p0 AND OwnerKey = @p1", ownerType, OwnerKey));
+			return Result.Success;
+		}
+
+		public Result SaveComments()
+		{
+			DataProvider.Current.Execute("INSERT INTO Comments (OwnerType, OwnerKey, Text) VALUES (@p0, @p1, @p2) ON CONFLICT (OwnerType, OwnerKey) DO UPDATE SET Text = @p2", ownerType, OwnerKey, Text ?? string.Empty);
+			return Result.Success;
+		}
 	}
 
 	/// <summary>An account code table entry (group, subgroup, class, area, billing cycle), keyed by Code.</summary>

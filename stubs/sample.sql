@@ -19,3 +19,6 @@ INSERT INTO Account (AccountKey, AccountNumber, AccountStatus, AcctClass, Billin
 INSERT INTO Bill (AccountKey, BillNumber, BillDate, Amount)
 SELECT 1001, 'B1001-' || m, date_trunc('month', CURRENT_DATE)::date - (m || ' months')::interval, 100 + 10 * (m % 4)
 FROM generate_series(1, 12) AS m;
+INSERT INTO Bill (AccountKey, BillNumber, BillDate, Amount)
+SELECT 1004, 'B1004-' || m, date_trunc('month', CURRENT_DATE)::date - (m || ' months')::interval, 150
+FROM generate_series(1, 3) AS m;

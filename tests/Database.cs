@@ -26,3 +26,31 @@ namespace Welririx.Billing.Tests
 		}
 	}
 }
+
+namespace Welririx.Billing.Tests
+{
+	/// <summary>Rows of the tests' own: plan setups, accounts with bills, employees.</summary>
+	public static class Data
+	{
+		private static int accounts;
+
+		/// <summary>A current setup: 3 bills over 3 raised 10%, settled over 3 bills, yearly recalculation.</summary>
+		public static void Setup(string code, string columns = "", string values = "")
+		{
+			Database.Insert("INSERT INTO BudgetBillingPlanSetup (Code, EffectiveDate, NumberOfBillsToSum, Divisor, PercentageToIncrease, RecalculationFrequency, VarianceDistributionPeriod,"
+				+ " HighVariancePercentage, HigherVariancePercentage, HighestVariancePercentage, LowVariancePercentage, LowerVariancePercentage, LowestVariancePercentage" + columns
+				+ ") VALUES (@p0, CURRENT_DATE - 30, 3, 3, 10, 12, 3, 125, 150, 200, 50, 25, 10" + values + ") RETURNING 0", code);
+		}
+
+		/// <summary>An account with a bill a month back from last month, of the amounts given (newest first).</summary>
+		public static int Account(string columns, string values, params decimal[] bills)
+		{
+			int key = Database.Insert("INSERT INTO Account (AccountNumber" + columns + ") VALUES (@p0" + values + ") RETURNING AccountKey", "A" + (++accounts));
+			for (int i = 0; i < bills.Length; i++)
+			{
+				Database.Insert("INSERT INTO Bill (AccountKey, BillNumber, BillDate, Amount) VALUES (@p0, @p1, CURRENT_DATE - (@p2 * INTERVAL '1 month'), @p3) RETURNING BillKey", key, "B" + key + "-" + i, i + 1, bills[i]);
+			}
+			return key;
+		}
+	}
+}
