@@ -176,6 +176,7 @@ namespace Welririx.Billing
             result += DrawBudgetedAmountChart();
             //Load Settlement Schedules subgrid
             result += LoadSettlementScheduleSubgrid();
+            result += LoadBudgetedAmountHistoriesGrid();
             //Set Focus and disable Account Number
             result += Page.AddCommand(new CmdSetFocus("ebAccountNumber"));
             // The account number is shown but cannot be edited; focus then moves to the comments
@@ -507,10 +508,11 @@ namespace Welririx.Billing
             {
                 //update the key
                 this.SaveStateValue(BudgetBillingPlanKeyStateValue, val);
-                //Refresh graph
-                result += DrawBudgetedAmountChart();
                 //refresh BB plan values
                 result += SetControlsValues();
+                //Refresh graph
+                result += DrawBudgetedAmountChart();
+                result += LoadBudgetedAmountHistoriesGrid();
             }
             return result;
         }        
@@ -528,10 +530,11 @@ namespace Welririx.Billing
             {
                 //update the key
                 this.SaveStateValue(BudgetBillingPlanKeyStateValue, val);
-                //Refresh graph
-                result += DrawBudgetedAmountChart();                
                 //refresh BB plan values
                 result += SetControlsValues();
+                //Refresh graph
+                result += DrawBudgetedAmountChart();
+                result += LoadBudgetedAmountHistoriesGrid();
             }
             return result;
         }

@@ -25,7 +25,10 @@ using Page = Welririx.UI.Web.Controls.Page;
 
 namespace Welririx.UI.Web
 {
-	/// <summary>The framework's container: one user's session of applets and windows.</summary>
+	/// <summary>
+	/// The framework's container: one user's session of applets and windows. After each call it loads
+	/// the grids asked to (Refresh, AddData) and the bound grids whose collection was replaced.
+	/// </summary>
 	public class AppletHost
 	{
 		private readonly Dictionary<string, Dictionary<string, object>> state = new Dictionary<string, Dictionary<string, object>>();
@@ -248,7 +251,7 @@ namespace Welririx.UI.Web
 			}
 			foreach (Window window in windows.ToList())
 			{
-				foreach (Grid grid in window.All().OfType<Grid>().Where(g => g.State.NeedsLoad))
+				foreach (Grid grid in window.All().OfType<Grid>().Where(g => g.State.NeedsLoad || g.Attributes["Bind"] != null && !ReferenceEquals(window.Bound(g), g.State.DataSource)))
 				{
 					try
 					{
@@ -766,7 +769,7 @@ namespace Welririx.UI.Web
 			foreach (WebControl control in All().OfType<WebControl>().Where(c => c.ID != null && !(c is GroupArea) && !(c is UserControlContainer)))
 			{
 				string events = string.Join(", ", control.Attributes.Keys.Cast<string>().Where(k => k.StartsWith("On")).Select(k => control.Attributes[k]));
-				string flags = (control.Enabled ? string.Empty : " disabled") + (control.Visible && control.Style["display"] != "none" ? string.Empty : " hidden")
+				string flags = (control.Enabled ? string.Empty : " disabled") + ((control.Visible || control.Style["display"] == "block") && control.Style["display"] != "none" ? string.Empty : " hidden")
 					+ (string.Equals(control.Attributes["Required"], "true", StringComparison.OrdinalIgnoreCase) ? " required" : string.Empty)
 					+ (events.Length > 0 ? " -> " + events : string.Empty);
 				if (control is Grid)

@@ -2,6 +2,7 @@
 // (formulas module), correspondence setups (correspondence module) and bill types (bill types
 // module). Each lists its rows in the grid gdLookup and closes with the chosen row as its caller
 // reads it. Not the vendor's code.
+using System.Linq;
 using Welririx.Core;
 using Welririx.Core.Data.Paging;
 using Welririx.UI.Web;
@@ -101,6 +102,42 @@ namespace Welririx.Billing
 		protected override object[] Chosen(GridState rows)
 		{
 			return new object[] { rows };
+		}
+	}
+}
+
+namespace Welririx.Billing
+{
+	/// <summary>The account viewer of the accounts module: shows the account until closed.</summary>
+	public class AccountInformationViewerApplet : ChildVisualApplet
+	{
+		protected override string PageUrl
+		{
+			get { return PagePath + "/AccountInformationViewer.aspx"; }
+		}
+
+		public Result InitView(int accountKey)
+		{
+			Account account = new Account { AccountKey = accountKey };
+			CompList.Add(account, "account");
+			return account.Load() + OpenModalWindow(PageUrl, 600, 400, "Account");
+		}
+	}
+
+	/// <summary>The bill viewer of the bills module: shows the bill until closed.</summary>
+	public class BillInfoViewerApplet : ChildVisualApplet
+	{
+		protected override string PageUrl
+		{
+			get { return PagePath + "/BillInfoViewer.aspx"; }
+		}
+
+		public Result InitView(int billKey)
+		{
+			BillCollection bills = new BillCollection();
+			Result result = bills.Load("BillKey", billKey);
+			CompList.Add(bills.FirstOrDefault(), "bill");
+			return result + OpenModalWindow(PageUrl, 600, 400, "Bill");
 		}
 	}
 }

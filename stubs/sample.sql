@@ -22,3 +22,18 @@ FROM generate_series(1, 12) AS m;
 INSERT INTO Bill (AccountKey, BillNumber, BillDate, Amount)
 SELECT 1004, 'B1004-' || m, date_trunc('month', CURRENT_DATE)::date - (m || ' months')::interval, 150
 FROM generate_series(1, 3) AS m;
+-- A sample plan setup (expired, so that it is not offered to new sign ups) and two plans whose recent
+-- bills were budget billed, so that the viewer and the review have something to show.
+INSERT INTO BudgetBillingPlanSetup (Code, EffectiveDate, ExpireDate, NumberOfBillsToSum, Divisor, RecalculationFrequency, VarianceDistributionPeriod,
+	HighVariancePercentage, HigherVariancePercentage, HighestVariancePercentage, LowVariancePercentage, LowerVariancePercentage, LowestVariancePercentage,
+	HighBackground, HighText, HigherBackground, HigherText, HighestBackground, HighestText, LowBackground, LowText, LowerBackground, LowerText, LowestBackground, LowestText,
+	RemovalWarningNoticeSetupKey, RemovalNoticeSetupKey)
+VALUES ('STD', '2025-01-01', '2025-12-31', 12, 12, 12, 3, 125, 150, 200, 50, 25, 10,
+	-30584, -16777215, -65536, -1, -7864320, -1, -7811841, -16777215, -16742145, -1, -16776961, -1, 2, 3);
+INSERT INTO BudgetBillingPlan (BudgetBillingPlanKey, AccountKey, BudgetBillingPlanSetup, BillTypeKey, Status, PlanStartDate, BudgetedAmount, EnrolledBy, NextRecalculationDate)
+	OVERRIDING SYSTEM VALUE VALUES
+	(901, 1001, 'STD', 2, 'A', CURRENT_DATE - 200, 100, 'E100', CURRENT_DATE + 165),
+	(902, 1004, 'STD', 2, 'A', CURRENT_DATE - 100, 100, 'E100', CURRENT_DATE + 265);
+INSERT INTO BudgetedAmountHistory (BudgetBillingPlanKey, CalculationDate, BudgetedAmount) VALUES (901, CURRENT_DATE - 200, 100), (902, CURRENT_DATE - 100, 100);
+UPDATE Bill SET BudgetBillingPlanKey = 901, BudgetedAmount = 100 WHERE AccountKey = 1001 AND BillDate > CURRENT_DATE - 200;
+UPDATE Bill SET BudgetBillingPlanKey = 902, BudgetedAmount = 100 WHERE AccountKey = 1004;
