@@ -42,6 +42,15 @@ namespace Welririx.Billing.Tests
 				+ ") VALUES (@p0, CURRENT_DATE - 30, 3, 3, 10, 12, 3, 125, 150, 200, 50, 25, 10" + values + ") RETURNING 0", code);
 		}
 
+		/// <summary>An active plan of a new account whose bills (newest first) were budget billed at the amount.</summary>
+		public static int Plan(string setup, decimal budgeted, params decimal[] bills)
+		{
+			int account = Account("", "", bills);
+			int plan = Database.Insert("INSERT INTO BudgetBillingPlan (AccountKey, BudgetBillingPlanSetup, Status, PlanStartDate, BudgetedAmount) VALUES (@p0, @p1, 'A', CURRENT_DATE - 400, @p2) RETURNING BudgetBillingPlanKey", account, setup, budgeted);
+			Database.Insert("UPDATE Bill SET BudgetBillingPlanKey = @p0, BudgetedAmount = @p1 WHERE AccountKey = @p2 RETURNING 0", plan, budgeted, account);
+			return plan;
+		}
+
 		/// <summary>An account with a bill a month back from last month, of the amounts given (newest first).</summary>
 		public static int Account(string columns, string values, params decimal[] bills)
 		{
