@@ -45,7 +45,12 @@ namespace Welririx.Billing.Tests
 		/// <summary>An active plan of a new account whose bills (newest first) were budget billed at the amount.</summary>
 		public static int Plan(string setup, decimal budgeted, params decimal[] bills)
 		{
-			int account = Account("", "", bills);
+			return Plan(setup, budgeted, "", "", bills);
+		}
+
+		public static int Plan(string setup, decimal budgeted, string accountColumns, string accountValues, params decimal[] bills)
+		{
+			int account = Account(accountColumns, accountValues, bills);
 			int plan = Database.Insert("INSERT INTO BudgetBillingPlan (AccountKey, BudgetBillingPlanSetup, Status, PlanStartDate, BudgetedAmount) VALUES (@p0, @p1, 'A', CURRENT_DATE - 400, @p2) RETURNING BudgetBillingPlanKey", account, setup, budgeted);
 			Database.Insert("UPDATE Bill SET BudgetBillingPlanKey = @p0, BudgetedAmount = @p1 WHERE AccountKey = @p2 RETURNING 0", plan, budgeted, account);
 			return plan;
