@@ -140,7 +140,7 @@ namespace Welririx.UI.Web
 				Control control = Current.Find(controlId);
 				Tree tree = control as Tree;
 				Grid grid = control as Grid;
-				if (tree != null && keys.Length == 1 && tree.Nodes.Any(n => n.Id == keys[0]) || tree != null && keys[0] == "Root")
+				if (tree != null && (tree.Menus.ContainsKey(keys[0]) || tree.Nodes.Any(n => n.Id == keys[0])))
 				{
 					tree.State = new TreeSelectionState { ActionNodeId = keys[0] };
 					tree.State.SelectedNodeIds.Add(keys[0]);

@@ -24,6 +24,11 @@ namespace Welririx.Billing.Tests
 		{
 			return System.Convert.ToInt32(DataProvider.Current.Scalar(sql, values));
 		}
+
+		public static object Scalar(string sql, params object[] values)
+		{
+			return DataProvider.Current.Scalar(sql, values);
+		}
 	}
 }
 

@@ -88,7 +88,7 @@ namespace Welririx.Billing.Tests
 			host.Set(control, value);
 			host.Click("OnClickSetupSave", null);
 			Assert.Equal("validation " + field + ": " + message, host.Commands.Single(c => c.StartsWith("validation")));
-			Assert.Null(DataProviderScalar("SELECT Code FROM BudgetBillingPlanSetup"));
+			Assert.Null(Database.Scalar("SELECT Code FROM BudgetBillingPlanSetup"));
 		}
 
 		[Fact]
@@ -118,7 +118,7 @@ namespace Welririx.Billing.Tests
 			host.Click("OnSelectSetupDelete", "trPlanSetups");
 			host.Answer("Yes");
 			Assert.Contains(host.MessageBoxes, b => b.Contains("Budget billing plans use this plan setup; it cannot be deleted."));
-			Assert.Equal("GOLD", DataProviderScalar("SELECT Code FROM BudgetBillingPlanSetup"));
+			Assert.Equal("GOLD", Database.Scalar("SELECT Code FROM BudgetBillingPlanSetup"));
 		}
 
 		[Fact]
@@ -134,11 +134,6 @@ namespace Welririx.Billing.Tests
 			host.Click("OnClickCloneSave", null);
 			Assert.Contains("validation ebNewSetupCode: SILVER already exists as a plan setup code.", host.Commands);
 			Assert.Equal("ManageBudgetBillingPlanSetupCloneApplet", host.CurrentApplet);
-		}
-
-		private static object DataProviderScalar(string sql)
-		{
-			return Welririx.Core.Data.DataProvider.Current.Scalar(sql);
 		}
 	}
 }

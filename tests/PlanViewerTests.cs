@@ -21,11 +21,6 @@ namespace Welririx.Billing.Tests
 			Data.Setup("GOLD");
 		}
 
-		private static object Scalar(string sql, params object[] values)
-		{
-			return DataProvider.Current.Scalar(sql, values);
-		}
-
 		private static AppletHost Open(int plan)
 		{
 			AppletHost host = new AppletHost();
@@ -54,7 +49,7 @@ namespace Welririx.Billing.Tests
 
 			host.Set("htmlComments", "call first");
 			Assert.True(host.Save().IsSuccess);
-			Assert.Equal("call first", Scalar("SELECT Text FROM Comments WHERE OwnerKey = @p0", other));
+			Assert.Equal("call first", Database.Scalar("SELECT Text FROM Comments WHERE OwnerKey = @p0", other));
 		}
 
 		[Fact]
@@ -66,7 +61,7 @@ namespace Welririx.Billing.Tests
 			Assert.Contains(host.MessageBoxes, b => b.EndsWith("The budgeted amount changed from $100.00 to $121.00."));
 			host.Answer("Ok");
 			Assert.Equal(121m, host.Rows("gdBudgetedAmountCalculations")[0]["BudgetedAmount"]);
-			Assert.Equal(DateTime.Today, Scalar("SELECT LastRecalculationDate FROM BudgetBillingPlan"));
+			Assert.Equal(DateTime.Today, Database.Scalar("SELECT LastRecalculationDate FROM BudgetBillingPlan"));
 		}
 
 		[Fact]
@@ -78,7 +73,7 @@ namespace Welririx.Billing.Tests
 			host.Click("OnClickRecalculateBudgetedAmount", "ttRecalculateBudgetedAmount");
 			host.Answer("Yes");
 			Assert.Contains(host.MessageBoxes, b => b.EndsWith("The budgeted amount could not be recalculated."));
-			Assert.Equal(100m, Scalar("SELECT BudgetedAmount FROM BudgetBillingPlan"));
+			Assert.Equal(100m, Database.Scalar("SELECT BudgetedAmount FROM BudgetBillingPlan"));
 		}
 
 		[Fact]
@@ -97,7 +92,7 @@ namespace Welririx.Billing.Tests
 
 			Assert.Equal("BudgetBillingPlanInfoViewerApplet", host.CurrentApplet);
 			Assert.Equal(new[] { 33.33m, 33.33m, 33.34m }, DataProvider.Current.Query("SELECT SettlementAmount FROM SettlementSchedule ORDER BY SettlementScheduledDate").Rows.Cast<System.Data.DataRow>().Select(r => (decimal)r[0]));
-			Assert.Equal("P", Scalar("SELECT Status FROM BudgetBillingPlan"));
+			Assert.Equal("P", Database.Scalar("SELECT Status FROM BudgetBillingPlan"));
 			Assert.Contains("ttSettleVariance [TextTemplate] hidden", host.Show());
 			Assert.Contains("ttRecalculateBudgetedAmount [TextTemplate] hidden", host.Show());
 		}
@@ -128,9 +123,9 @@ namespace Welririx.Billing.Tests
 			host.Answer("Close");
 
 			Assert.Contains("ttCancelPlan [TextTemplate] hidden", host.Show());
-			Assert.Equal(DateTime.Today, Scalar("SELECT PlanEndDate FROM BudgetBillingPlan WHERE Status = 'C' AND CancelReason = 'MOVE' AND CancelledBy = 'E1'"));
-			Assert.Equal("moved", Scalar("SELECT Text FROM Comments"));
-			Assert.Equal(10m, Scalar("SELECT SettlementAmount FROM SettlementSchedule JOIN Settlement USING (SettlementKey) WHERE SettlementType = 'Cancel'"));
+			Assert.Equal(DateTime.Today, Database.Scalar("SELECT PlanEndDate FROM BudgetBillingPlan WHERE Status = 'C' AND CancelReason = 'MOVE' AND CancelledBy = 'E1'"));
+			Assert.Equal("moved", Database.Scalar("SELECT Text FROM Comments"));
+			Assert.Equal(10m, Database.Scalar("SELECT SettlementAmount FROM SettlementSchedule JOIN Settlement USING (SettlementKey) WHERE SettlementType = 'Cancel'"));
 
 			host.Click("OnClickCancelPlan", "ttCancelPlan");
 			Assert.EndsWith("This budget billing plan has already ended.", host.MessageBoxes.Single());

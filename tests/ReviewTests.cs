@@ -128,18 +128,13 @@ namespace Welririx.Billing.Tests
 			return host;
 		}
 
-		private static object Scalar(string sql, params object[] values)
-		{
-			return DataProvider.Current.Scalar(sql, values);
-		}
-
 		[Fact]
 		public void SelectedPlansAreRecalculated()
 		{
 			AppletHost host = Act("OnClickRecalculateActionButton", plainPlan, otherPlan);
 			Assert.EndsWith("The budgeted amounts were recalculated.", host.MessageBoxes.Single());
 			Assert.Equal(95.33m, host.Rows(Grid).Single(r => Convert.ToInt32(r["BudgetBillingPlanKey"]) == plainPlan)["BudgetedAmount"]);
-			Assert.Equal(2L, Scalar("SELECT COUNT(*) FROM BudgetBillingPlan WHERE LastRecalculationDate = CURRENT_DATE"));
+			Assert.Equal(2L, Database.Scalar("SELECT COUNT(*) FROM BudgetBillingPlan WHERE LastRecalculationDate = CURRENT_DATE"));
 		}
 
 		[Fact]
@@ -157,9 +152,9 @@ namespace Welririx.Billing.Tests
 			Database.Insert("UPDATE BudgetBillingPlanSetup SET RemovalNoticeSetupKey = 2 WHERE Code = 'SILVER' RETURNING 0");
 			AppletHost host = Act("OnClickRemoveActionButton", otherPlan);
 			Assert.Equal(new[] { plainPlan }, Keys(host));
-			Assert.Equal("R", Scalar("SELECT Status FROM BudgetBillingPlan WHERE BudgetBillingPlanKey = @p0 AND PlanEndDate = CURRENT_DATE", otherPlan));
-			Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM Correspondence WHERE CorrespondenceProcessSetupKey = 2"));
-			Assert.Equal(-20m, Scalar("SELECT SUM(SettlementAmount) FROM SettlementSchedule"));
+			Assert.Equal("R", Database.Scalar("SELECT Status FROM BudgetBillingPlan WHERE BudgetBillingPlanKey = @p0 AND PlanEndDate = CURRENT_DATE", otherPlan));
+			Assert.Equal(1L, Database.Scalar("SELECT COUNT(*) FROM Correspondence WHERE CorrespondenceProcessSetupKey = 2"));
+			Assert.Equal(-20m, Database.Scalar("SELECT SUM(SettlementAmount) FROM SettlementSchedule"));
 		}
 
 		[Fact]
@@ -181,8 +176,8 @@ namespace Welririx.Billing.Tests
 			Database.Insert("UPDATE BudgetBillingPlanSetup SET RemovalWarningNoticeSetupKey = 2 WHERE Code = 'GOLD' RETURNING 0");
 			AppletHost host = Act("OnClickWarnActionButton", plainPlan, otherPlan);
 			Assert.Equal(DateTime.Today, host.Rows(Grid).Single(r => Convert.ToInt32(r["BudgetBillingPlanKey"]) == plainPlan)["RemovalWarningNoticeDate"]);
-			Assert.Equal(1L, Scalar("SELECT COUNT(*) FROM Correspondence"));
-			Assert.Null(Scalar("SELECT RemovalWarningNoticeDate FROM BudgetBillingPlan WHERE BudgetBillingPlanKey = @p0", otherPlan));
+			Assert.Equal(1L, Database.Scalar("SELECT COUNT(*) FROM Correspondence"));
+			Assert.Null(Database.Scalar("SELECT RemovalWarningNoticeDate FROM BudgetBillingPlan WHERE BudgetBillingPlanKey = @p0", otherPlan));
 		}
 
 		[Theory]

@@ -20,11 +20,6 @@ namespace Welririx.Billing.Tests
 			Database.Insert("INSERT INTO BillType (BillType, IsEnrollmentDefault) VALUES ('REG', true) RETURNING 0");
 		}
 
-		private static object Scalar(string sql, params object[] values)
-		{
-			return DataProvider.Current.Scalar(sql, values);
-		}
-
 		[Fact]
 		public void AccountWithBillsIsEnrolledAtTheWorkedOutAmount()
 		{
@@ -45,9 +40,9 @@ namespace Welririx.Billing.Tests
 			Assert.True(host.Click("OnSaveClick", null).IsSuccess);
 
 			Assert.Null(host.CurrentApplet);
-			Assert.Equal(121.00m, Scalar("SELECT BudgetedAmount FROM BudgetBillingPlan WHERE AccountKey = @p0 AND Status = 'A' AND EnrolledBy = 'E1'", account));
-			Assert.Equal(121.00m, Scalar("SELECT BudgetedAmount FROM BudgetedAmountHistory"));
-			Assert.Equal(3, Scalar("SELECT BillTypeKey FROM BudgetBillingPlan"));
+			Assert.Equal(121.00m, Database.Scalar("SELECT BudgetedAmount FROM BudgetBillingPlan WHERE AccountKey = @p0 AND Status = 'A' AND EnrolledBy = 'E1'", account));
+			Assert.Equal(121.00m, Database.Scalar("SELECT BudgetedAmount FROM BudgetedAmountHistory"));
+			Assert.Equal(3, Database.Scalar("SELECT BillTypeKey FROM BudgetBillingPlan"));
 		}
 
 		[Fact]
@@ -59,7 +54,7 @@ namespace Welririx.Billing.Tests
 			host.Click("OnSaveClick", null);
 			Assert.Contains("message box Information [Ok] : The account is Inactive; it cannot be enrolled.", host.MessageBoxes);
 			Assert.Equal("BudgetBillingSignupApplet", host.CurrentApplet);
-			Assert.Null(Scalar("SELECT BudgetBillingPlanKey FROM BudgetBillingPlan"));
+			Assert.Null(Database.Scalar("SELECT BudgetBillingPlanKey FROM BudgetBillingPlan"));
 		}
 
 		[Theory]
@@ -73,7 +68,7 @@ namespace Welririx.Billing.Tests
 			host.Click("OnSaveClick", null);
 			Assert.Contains(host.MessageBoxes, b => b.Contains("past due balance is above the plan setup's maximum"));
 			host.Answer(answer);
-			Assert.Equal(enrolled, Scalar("SELECT BudgetBillingPlanKey FROM BudgetBillingPlan") != null);
+			Assert.Equal(enrolled, Database.Scalar("SELECT BudgetBillingPlanKey FROM BudgetBillingPlan") != null);
 		}
 
 		[Fact]
@@ -91,7 +86,7 @@ namespace Welririx.Billing.Tests
 			host.Answer("Ok");
 			host.Set("ebBudgetedAmount", "75");
 			host.Click("OnSaveClick", null);
-			Assert.Equal(75.00m, Scalar("SELECT BudgetedAmount FROM BudgetBillingPlan"));
+			Assert.Equal(75.00m, Database.Scalar("SELECT BudgetedAmount FROM BudgetBillingPlan"));
 		}
 
 		private static BudgetBillingPlan Plan(int account, string setup)
