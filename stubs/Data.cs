@@ -139,8 +139,13 @@ namespace Welririx.Core.Data
 				return commonId + " IS NULL";
 			}
 			values.Add(value);
-			string symbol = op == ComparisonOperator.Equal ? "=" : op == ComparisonOperator.GreaterThanOrEqualTo ? ">=" : "<=";
-			return string.Format("{0} {1} @p{2}", commonId, symbol, values.Count - 1);
+			return string.Format("{0} {1} @p{2}", commonId, Symbol(op), values.Count - 1);
+		}
+
+		/// <summary>The SQL of a comparison: =, &gt;= or &lt;=.</summary>
+		internal static string Symbol(ComparisonOperator op)
+		{
+			return op == ComparisonOperator.GreaterThanOrEqualTo ? ">=" : op == ComparisonOperator.LessThanOrEqualTo ? "<=" : "=";
 		}
 	}
 
@@ -184,8 +189,7 @@ namespace Welririx.Core.Data.Provider.Dialect
 
 		public string RenderUpperExpression(string expression, ComparisonOperator op, string value)
 		{
-			string symbol = op == ComparisonOperator.GreaterThanOrEqualTo ? ">=" : op == ComparisonOperator.LessThanOrEqualTo ? "<=" : "=";
-			return string.Format("UPPER({0}) {1} UPPER({2})", expression, symbol, value);
+			return string.Format("UPPER({0}) {1} UPPER({2})", expression, IDOperativeByCommonID.Symbol(op), value);
 		}
 
 		public string RenderCurrentDateFunction()
@@ -197,6 +201,8 @@ namespace Welririx.Core.Data.Provider.Dialect
 
 namespace Welririx.Core.Data.Criteria
 {
+	using System.Linq;
+
 	/// <summary>An order-by criterion; collections evaluate it per item to get the sort key.</summary>
 	public class OrderBy
 	{
@@ -207,6 +213,17 @@ namespace Welririx.Core.Data.Criteria
 		public static OrderBy Desc(object member)
 		{
 			return new OrderBy { Member = member, Descending = true };
+		}
+
+		/// <summary>The items in the order of the criterion each gives (descending when it says so).</summary>
+		public static List<T> Sort<T>(IEnumerable<T> items, Func<T, OrderBy> criterion)
+		{
+			List<T> sorted = items.OrderBy(i => criterion(i).Member).ToList();
+			if (sorted.Count > 0 && criterion(sorted[0]).Descending)
+			{
+				sorted.Reverse();
+			}
+			return sorted;
 		}
 	}
 }

@@ -596,7 +596,12 @@ namespace Welririx.UI.Web
 
 		internal IEnumerable<WebControl> ValueControls()
 		{
-			return All().OfType<WebControl>().Where(c => c is TextBox || c is System.Web.UI.WebControls.CheckBox || c is ListControl);
+			return All().OfType<WebControl>().Where(IsValueControl);
+		}
+
+		private static bool IsValueControl(Control control)
+		{
+			return control is TextBox || control is System.Web.UI.WebControls.CheckBox || control is ListControl;
 		}
 
 		internal Control Find(string id)
@@ -613,11 +618,6 @@ namespace Welririx.UI.Web
 		{
 			Control control = Find(id);
 			return control != null && Findable.Contains(control) ? control : null;
-		}
-
-		private static CultureInfo Culture
-		{
-			get { return ServerApplication.SysConfig.Culture; }
 		}
 
 		private static EditBox.TextFormats FormatOf(WebControl control)
@@ -780,7 +780,7 @@ namespace Welririx.UI.Web
 				{
 					DescribeTree(text, (Tree)control, string.Empty, "Root", "  ");
 				}
-				else if (control is TextBox || control is System.Web.UI.WebControls.CheckBox || control is ListControl)
+				else if (IsValueControl(control))
 				{
 					text.AppendFormat("  {0} = {1}{2}{3}", control.ID, Binder.Format(GetValue(control)), flags, Environment.NewLine);
 				}
@@ -795,7 +795,7 @@ namespace Welririx.UI.Web
 				text.AppendFormat("  chart {0}: {1}{2}", chart.Key, chart.Value.Title, Environment.NewLine);
 				foreach (BarChart.BarChartItem item in bars == null ? new List<BarChart.BarChartItem>() : bars.Items)
 				{
-					text.AppendFormat("    {0}: {1}{2}", item.Label, string.Join(" ", item.Values.Select(v => v.ToString("0.##", Culture))), Environment.NewLine);
+					text.AppendFormat("    {0}: {1}{2}", item.Label, string.Join(" ", item.Values.Select(v => Binder.Format(v))), Environment.NewLine);
 				}
 			}
 			return text.ToString();

@@ -309,11 +309,7 @@ namespace Welririx.Billing
 		public Result SetOrderBy<T>(Expression<Func<T, OrderBy>> orderBy)
 		{
 			Func<T, OrderBy> criterion = orderBy.Compile();
-			List<Bill> ordered = this.OrderBy(b => criterion((T)(object)b).Member).ToList();
-			if (criterion((T)(object)new Bill()).Descending)
-			{
-				ordered.Reverse();
-			}
+			List<Bill> ordered = OrderBy.Sort(this, b => criterion((T)(object)b));
 			Clear();
 			AddRange(ordered);
 			return Result.Success;

@@ -184,11 +184,7 @@ namespace Welririx.Billing.BusinessComponents
 				})
 				.Where(h => isWanted((T)(object)h)).ToList();
 			Clear();
-			AddRange(histories.OrderBy(h => criterion((T)(object)h).Member));
-			if (histories.Count > 0 && criterion((T)(object)histories[0]).Descending)
-			{
-				Reverse();
-			}
+			AddRange(OrderBy.Sort(histories, h => criterion((T)(object)h)));
 			if (AfterPage != null)
 			{
 				AfterPage(this, new PagerEventArgs(null));
