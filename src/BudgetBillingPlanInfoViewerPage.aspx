@@ -1,6 +1,7 @@
 <%@ Page Language="C#" %>
 <%@ Register TagPrefix="wx" Namespace="Welririx.UI.Web.Controls" Assembly="Welririx.Framework" %>
 <html><body><form runat="server">
+	<wx:Button ID="btnSave" runat="server" Text="Save" />
 	<wx:GroupArea ID="gaPlan" runat="server">
 		<wx:EditBox ID="ebAccountNumber" runat="server" Bind="budgetBillingPlan.Account.AccountNumber" OnClick="OnClickAccountNumber" />
 		<wx:EditBox ID="ebPlanSetup" runat="server" Enabled="false" Bind="budgetBillingPlan.BudgetBillingPlanSetup.Code" />

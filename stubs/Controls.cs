@@ -606,6 +606,7 @@ namespace Welririx.UI.Web.Controls
 		}
 	}
 
+	/// <summary>Disables a toolbar button; the views hold their toolbar buttons as controls.</summary>
 	public class CmdSetInternalButtonDisabled : PageCommand
 	{
 		private readonly string buttonId;
@@ -619,7 +620,11 @@ namespace Welririx.UI.Web.Controls
 
 		internal override void Apply(Window window)
 		{
-			window.ButtonDisabled[buttonId] = disabled;
+			WebControl button = window.Find(buttonId) as WebControl;
+			if (button != null)
+			{
+				button.Enabled = !disabled;
+			}
 		}
 
 		public override string ToString()
@@ -641,7 +646,11 @@ namespace Welririx.UI.Web.Controls
 
 		internal override void Apply(Window window)
 		{
-			window.ButtonHidden[buttonId] = !visible;
+			System.Web.UI.Control button = window.Find(buttonId);
+			if (button != null)
+			{
+				button.Visible = visible;
+			}
 		}
 
 		public override string ToString()

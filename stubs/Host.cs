@@ -88,10 +88,14 @@ namespace Welririx.UI.Web
 		{
 			return Call(() =>
 			{
-				Control control = Current.Find(controlId);
+				WebControl control = Current.Find(controlId) as WebControl;
 				if (control == null)
 				{
 					return Error("Control " + controlId + " is not on the view.");
+				}
+				if (!Window.IsUsable(control, null))
+				{
+					return Error("Control " + controlId + " is disabled or hidden.");
 				}
 				Current.SetValue(control, value);
 				return Result.Success;
@@ -108,6 +112,11 @@ namespace Welririx.UI.Web
 				if (method == null)
 				{
 					return Error("No handler " + handler + " on " + applet.GetType().Name + ".");
+				}
+				string refusal = Current.Refusal(handler, sourceId);
+				if (refusal != null)
+				{
+					return Error(refusal);
 				}
 				applet.Context.SourceID = sourceId ?? string.Empty;
 				ParameterInfo[] parameters = method.GetParameters();
@@ -172,10 +181,10 @@ namespace Welririx.UI.Web
 			});
 		}
 
-		/// <summary>The Save button of an information viewer.</summary>
+		/// <summary>The Save button of an information viewer, refused while the view's btnSave is disabled or hidden.</summary>
 		public Result Save()
 		{
-			return Call(() => Viewer().DefaultSaveRule());
+			return Call(() => Window.IsUsable(Current.Find("btnSave") as WebControl, null) ? Viewer().DefaultSaveRule() : Error("The Save button is disabled or hidden."));
 		}
 
 		/// <summary>The Next button of an information viewer, with the key to show.</summary>
@@ -509,8 +518,6 @@ namespace Welririx.UI.Web
 			applet.Window = this;
 			Findable = new HashSet<Control>();
 			Charts = new Dictionary<string, Chart>();
-			ButtonDisabled = new Dictionary<string, bool>();
-			ButtonHidden = new Dictionary<string, bool>();
 		}
 
 		internal AppletHost Host { get; private set; }
@@ -549,10 +556,6 @@ namespace Welririx.UI.Web
 		internal HashSet<Control> Findable { get; private set; }
 
 		internal Dictionary<string, Chart> Charts { get; private set; }
-
-		internal Dictionary<string, bool> ButtonDisabled { get; private set; }
-
-		internal Dictionary<string, bool> ButtonHidden { get; private set; }
 
 		internal Result Request(string kind, string url, int width, int height, string title)
 		{
@@ -602,6 +605,64 @@ namespace Welririx.UI.Web
 		private static bool IsValueControl(Control control)
 		{
 			return control is TextBox || control is System.Web.UI.WebControls.CheckBox || control is ListControl;
+		}
+
+		/// <summary>Hidden by Visible (with its parents) or by the display style; display:block shows what Visible hid.</summary>
+		private static bool IsHidden(WebControl control)
+		{
+			return !(control.Visible || control.Style["display"] == "block") || control.Style["display"] == "none";
+		}
+
+		/// <summary>
+		/// Whether a user can post to the control, or raise the handler from it: it and its containers are
+		/// shown and enabled, but a disabled box still raises its OnClick (its text is a link) and, when its
+		/// ShowPopupWhenDisabled is set, its OnPopup.
+		/// </summary>
+		internal static bool IsUsable(WebControl control, string handler)
+		{
+			EditBox box = control as EditBox;
+			bool raisedWhenDisabled = box != null && handler != null && (box.Attributes["OnClick"] == handler || box.ShowPopupWhenDisabled && box.Attributes["OnPopup"] == handler);
+			for (Control c = control; c != null; c = c.Parent)
+			{
+				WebControl web = c as WebControl;
+				if (web != null && (IsHidden(web) || !raisedWhenDisabled && !web.Enabled))
+				{
+					return false;
+				}
+			}
+			return control != null;
+		}
+
+		/// <summary>
+		/// Why the user cannot raise the handler, or null: the source control is disabled or hidden, every
+		/// control of the view that raises it is, or no menu item of the selected tree node (the root when
+		/// none is) that the user has the access of raises it. Handlers that no control raises pass.
+		/// </summary>
+		internal string Refusal(string handler, string sourceId)
+		{
+			WebControl source = sourceId == null ? null : Find(sourceId) as WebControl;
+			if (source != null && !IsUsable(source, handler))
+			{
+				return "Control " + sourceId + " is disabled or hidden.";
+			}
+			List<WebControl> raisers = All().OfType<WebControl>().Where(c => c.Attributes.Keys.Cast<string>().Any(k => k.StartsWith("On") && c.Attributes[k] == handler)).ToList();
+			if (raisers.Count > 0 && !raisers.Any(c => IsUsable(c, handler)))
+			{
+				return "Every control that raises " + handler + " is disabled or hidden.";
+			}
+			Tree tree = All().OfType<Tree>().FirstOrDefault(t => t.Menus.Values.Any(m => m.Any(i => i.Handler == handler)));
+			if (tree != null && !MenuItems(tree, tree.State.ActionNodeId ?? "Root").Any(i => i.Handler == handler))
+			{
+				return "No menu item of the selected node that the user has the access of raises " + handler + ".";
+			}
+			return null;
+		}
+
+		/// <summary>The items of a tree node's menu that the user has the access of.</summary>
+		private IEnumerable<MenuCommand> MenuItems(Tree tree, string nodeId)
+		{
+			MenuCommandCollection menu;
+			return tree.Menus.TryGetValue(nodeId, out menu) ? menu.Where(m => Host.User.HasAccess(m.ViewAccessId)) : Enumerable.Empty<MenuCommand>();
 		}
 
 		internal Control Find(string id)
@@ -758,18 +819,10 @@ namespace Welririx.UI.Web
 		{
 			StringBuilder text = new StringBuilder();
 			text.AppendFormat("{0} {1} ({2}){3}", Kind, Url, Applet.GetType().Name, Environment.NewLine);
-			foreach (KeyValuePair<string, bool> button in ButtonDisabled)
-			{
-				text.AppendFormat("  button {0}{1}{2}", button.Key, button.Value ? " disabled" : string.Empty, Environment.NewLine);
-			}
-			foreach (KeyValuePair<string, bool> button in ButtonHidden.Where(b => b.Value))
-			{
-				text.AppendFormat("  button {0} hidden{1}", button.Key, Environment.NewLine);
-			}
 			foreach (WebControl control in All().OfType<WebControl>().Where(c => c.ID != null && !(c is GroupArea) && !(c is UserControlContainer)))
 			{
 				string events = string.Join(", ", control.Attributes.Keys.Cast<string>().Where(k => k.StartsWith("On")).Select(k => control.Attributes[k]));
-				string flags = (control.Enabled ? string.Empty : " disabled") + ((control.Visible || control.Style["display"] == "block") && control.Style["display"] != "none" ? string.Empty : " hidden")
+				string flags = (control.Enabled ? string.Empty : " disabled") + (IsHidden(control) ? " hidden" : string.Empty)
 					+ (string.Equals(control.Attributes["Required"], "true", StringComparison.OrdinalIgnoreCase) ? " required" : string.Empty)
 					+ (events.Length > 0 ? " -> " + events : string.Empty);
 				if (control is Grid)
@@ -782,7 +835,8 @@ namespace Welririx.UI.Web
 				}
 				else if (IsValueControl(control))
 				{
-					text.AppendFormat("  {0} = {1}{2}{3}", control.ID, Binder.Format(GetValue(control)), flags, Environment.NewLine);
+					string label = control is System.Web.UI.WebControls.CheckBox ? ((System.Web.UI.WebControls.CheckBox)control).Text : null;
+					text.AppendFormat("  {0} = {1}{2}{3}{4}", control.ID, Binder.Format(GetValue(control)), string.IsNullOrEmpty(label) ? string.Empty : " \"" + label + "\"", flags, Environment.NewLine);
 				}
 				else
 				{
@@ -820,9 +874,7 @@ namespace Welririx.UI.Web
 
 		private void DescribeTree(StringBuilder text, Tree tree, string parent, string nodeId, string indent)
 		{
-			MenuCommandCollection menu;
-			tree.Menus.TryGetValue(nodeId, out menu);
-			string items = menu == null ? string.Empty : " [" + string.Join(", ", menu.Where(m => Host.User.HasAccess(m.ViewAccessId)).Select(m => m.Text + ": " + m.Handler)) + "]";
+			string items = tree.Menus.ContainsKey(nodeId) ? " [" + string.Join(", ", MenuItems(tree, nodeId).Select(m => m.Text + ": " + m.Handler)) + "]" : string.Empty;
 			text.AppendFormat("{0}{1}{2}{3}{4}", indent, tree.State.SelectedNodeIds.Contains(nodeId) ? "* " : string.Empty, nodeId, items, Environment.NewLine);
 			foreach (TreeNodeWeb node in tree.Nodes.Where(n => n.ParentId == nodeId))
 			{

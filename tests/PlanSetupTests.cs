@@ -27,8 +27,11 @@ namespace Welririx.Billing.Tests
 			host.Set("ebEffectiveDate", "01/01/2026");
 			host.Set("ebNumberOfBillsToSum", "3");
 			host.Set("ebDivisor", "3");
+			host.Set("cbRecalculationFrequency", "true");
+			host.Click("OnRecalculationFrequencySelectionChange", "cbRecalculationFrequency");
 			host.Set("ebRecalculationFrequency", "6");
 			host.Set("rbVarianceDistributionPeriod", "true");
+			host.Click("OnSettlementOptionChange", "rbVarianceDistributionPeriod");
 			host.Set("ebVarianceDistributionPeriod", "3");
 			return host;
 		}
@@ -72,7 +75,7 @@ namespace Welririx.Billing.Tests
 		[InlineData("ebExpireDate", "12/31/2025", "ebExpireDate", "The expire date is before the effective date.")]
 		[InlineData("ebStartOnFromDate", "03/01", "ebStartToDate", "Enter both enrollment dates or neither.")]
 		[InlineData("ebNumberOfBillsToSum", "0", "ebNumberOfBillsToSum", "Enter the bills to sum and a divisor, or a budgeted amount formula.")]
-		[InlineData("ebRecalculationFrequency", "0", "ebRecalculationFrequency", "Choose a recalculation frequency or recalculation upon settlement.")]
+		[InlineData("cbRecalculationFrequency", "false", "ebRecalculationFrequency", "Choose a recalculation frequency or recalculation upon settlement.")]
 		[InlineData("ebRecalculationFrequency", "13", "ebRecalculationFrequency", "The recalculation frequency cannot exceed 12 months.")]
 		[InlineData("ebHighVariance", "90", "ebHighVariance", "The high variance must be above 100%.")]
 		[InlineData("ebHigherVariance", "125", "ebHigherVariance", "The higher variance must be above the high variance.")]
@@ -86,6 +89,7 @@ namespace Welririx.Billing.Tests
 		{
 			AppletHost host = NewSetup("GOLD");
 			host.Set(control, value);
+			host.Click("OnRecalculationFrequencySelectionChange", "cbRecalculationFrequency");
 			host.Click("OnClickSetupSave", null);
 			Assert.Equal("validation " + field + ": " + message, host.Commands.Single(c => c.StartsWith("validation")));
 			Assert.Null(Database.Scalar("SELECT Code FROM BudgetBillingPlanSetup"));
@@ -105,6 +109,29 @@ namespace Welririx.Billing.Tests
 			Assert.Equal(CommonApplet.EnrollmentStartDateSameAsToDateInvalid, setup.UpdateSetup().Code);
 			setup.Code = "NONE";
 			Assert.True(setup.LoadByKey().IsNoDataFound);
+		}
+
+		[Fact]
+		public void AnInquireOnlyUserCanNeitherCreateDeleteNorSaveASetup()
+		{
+			CreateSetup("GOLD");
+			Environment.SetEnvironmentVariable("WELRIRIX_ACCESS", "42671");
+			AppletHost host = new AppletHost();
+			host.Open("Welririx.Billing.ManageBudgetBillingPlanSetupApplet");
+			host.Select("trPlanSetups", "Root");
+			Assert.False(host.Click("OnSelectSetupCreateSetup", "trPlanSetups").IsSuccess);
+			host.Select("trPlanSetups", "GOLD");
+			host.Click("OnClickSetupNode", "trPlanSetups");
+			Assert.Contains("ebDivisor = 3 disabled", host.Show());
+			Assert.False(host.Set("ebDivisor", "7").IsSuccess);
+			Assert.False(host.Click("OnClickSetupSave", null).IsSuccess);
+			Assert.False(host.Click("OnSelectSetupDelete", "trPlanSetups").IsSuccess);
+			Assert.Empty(host.MessageBoxes);
+			Assert.Equal(3, Database.Scalar("SELECT Divisor FROM BudgetBillingPlanSetup WHERE Code = 'GOLD'"));
+
+			Environment.SetEnvironmentVariable("WELRIRIX_ACCESS", "42671,42672");
+			Assert.True(NewSetup("SILVER").Click("OnClickSetupSave", null).IsSuccess);
+			Assert.Equal("SILVER", Database.Scalar("SELECT Code FROM BudgetBillingPlanSetup WHERE Code = 'SILVER'"));
 		}
 
 		[Fact]

@@ -50,6 +50,9 @@ namespace Welririx.Billing.Tests
 			host.Set("htmlComments", "call first");
 			Assert.True(host.Save().IsSuccess);
 			Assert.Equal("call first", Database.Scalar("SELECT Text FROM Comments WHERE OwnerKey = @p0", other));
+
+			Assert.True(host.Click("OnClickAccountNumber", "ebAccountNumber").IsSuccess);
+			Assert.Equal("AccountInformationViewerApplet", host.CurrentApplet);
 		}
 
 		[Fact]
@@ -127,8 +130,8 @@ namespace Welririx.Billing.Tests
 			Assert.Equal("moved", Database.Scalar("SELECT Text FROM Comments"));
 			Assert.Equal(10m, Database.Scalar("SELECT SettlementAmount FROM SettlementSchedule JOIN Settlement USING (SettlementKey) WHERE SettlementType = 'Cancel'"));
 
-			host.Click("OnClickCancelPlan", "ttCancelPlan");
-			Assert.EndsWith("This budget billing plan has already ended.", host.MessageBoxes.Single());
+			Assert.Contains("Every control that raises OnClickRecalculateBudgetedAmount is disabled or hidden.", host.Click("OnClickRecalculateBudgetedAmount", null).Description);
+			Assert.Empty(host.MessageBoxes);
 		}
 
 		[Fact]
