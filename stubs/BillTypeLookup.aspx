@@ -1,3 +1,4 @@
+<%-- Stand-in view of the bill types module's bill type lookup popup (TransactionLookupBillTypePopupApplet); not the vendor's. --%>
 <%@ Page Language="C#" %>
 <%@ Register TagPrefix="wx" Namespace="Welririx.UI.Web.Controls" Assembly="Welririx.Framework" %>
 <html><body><form runat="server">

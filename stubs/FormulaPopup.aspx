@@ -1,3 +1,4 @@
+<%-- Stand-in view of the formulas module's formula popup (FormulaPopupApplet); not the vendor's. --%>
 <%@ Page Language="C#" %>
 <%@ Register TagPrefix="wx" Namespace="Welririx.UI.Web.Controls" Assembly="Welririx.Framework" %>
 <html><body><form runat="server">

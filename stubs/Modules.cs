@@ -348,11 +348,11 @@ namespace Welririx.Billing
 			return Result.Success;
 		}
 
-		/// <summary>Takes the key of the bill type code typed (0 for none or an unknown code).</summary>
+		/// <summary>Takes the key of the bill type code typed; a code that no bill type has is an error.</summary>
 		public Result LoadByCode()
 		{
 			BillTypeKey = Converter.CastToInt(DataProvider.Current.Scalar("SELECT BillTypeKey FROM BillType WHERE BillType = @p0", BillType ?? string.Empty));
-			return Result.Success;
+			return BillTypeKey == 0 ? new Result(this, 1, ResultSeverity.Error, "No bill type " + BillType + ".") : Result.Success;
 		}
 	}
 

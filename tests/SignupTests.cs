@@ -57,6 +57,18 @@ namespace Welririx.Billing.Tests
 			Assert.Null(Database.Scalar("SELECT BudgetBillingPlanKey FROM BudgetBillingPlan"));
 		}
 
+		[Fact]
+		public void UnknownBillTypeIsShownAndEnrollsNothing()
+		{
+			Data.Setup("GOLD");
+			AppletHost host = new AppletHost();
+			host.Open(Signup, Data.Account("", "", 100));
+			host.Set("ebBillType", "XYZ");
+			Assert.Equal("No bill type XYZ.", host.Click("OnSaveClick", null).Description);
+			Assert.Equal("BudgetBillingSignupApplet", host.CurrentApplet);
+			Assert.Null(Database.Scalar("SELECT BudgetBillingPlanKey FROM BudgetBillingPlan"));
+		}
+
 		[Theory]
 		[InlineData("No", false)]
 		[InlineData("Yes", true)]
@@ -94,6 +106,7 @@ namespace Welririx.Billing.Tests
 			BudgetBillingPlan plan = new BudgetBillingPlan();
 			plan.Account.AccountKey = account;
 			plan.BudgetBillingPlanSetup.Code = setup;
+			plan.BillType.BillType = "REG";
 			return plan;
 		}
 
