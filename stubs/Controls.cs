@@ -633,29 +633,40 @@ namespace Welririx.UI.Web.Controls
 		}
 	}
 
-	public class CmdSetInternalButtonVisible : PageCommand
+	/// <summary>Shows or hides a control of the view, when it is there.</summary>
+	public abstract class ControlVisibilityCommand : PageCommand
 	{
-		private readonly string buttonId;
+		private readonly string kind;
+		private readonly string controlId;
 		private readonly bool visible;
 
-		public CmdSetInternalButtonVisible(string buttonId, bool visible)
+		protected ControlVisibilityCommand(string kind, string controlId, bool visible)
 		{
-			this.buttonId = buttonId;
+			this.kind = kind;
+			this.controlId = controlId;
 			this.visible = visible;
 		}
 
 		internal override void Apply(Window window)
 		{
-			System.Web.UI.Control button = window.Find(buttonId);
-			if (button != null)
+			System.Web.UI.Control control = window.Find(controlId);
+			if (control != null)
 			{
-				button.Visible = visible;
+				control.Visible = visible;
 			}
 		}
 
 		public override string ToString()
 		{
-			return string.Format("button {0} {1}", buttonId, visible ? "shown" : "hidden");
+			return string.Format("{0} {1} {2}", kind, controlId, visible ? "shown" : "hidden");
+		}
+	}
+
+	public class CmdSetInternalButtonVisible : ControlVisibilityCommand
+	{
+		public CmdSetInternalButtonVisible(string buttonId, bool visible)
+			: base("button", buttonId, visible)
+		{
 		}
 	}
 
@@ -733,29 +744,11 @@ namespace Welririx.UI.Web.Controls
 		}
 	}
 
-	public class CmdSetTextTemplateVisibility : PageCommand
+	public class CmdSetTextTemplateVisibility : ControlVisibilityCommand
 	{
-		private readonly string controlId;
-		private readonly bool visible;
-
 		public CmdSetTextTemplateVisibility(string controlId, bool visible)
+			: base("text template", controlId, visible)
 		{
-			this.controlId = controlId;
-			this.visible = visible;
-		}
-
-		internal override void Apply(Window window)
-		{
-			System.Web.UI.Control control = window.Find(controlId);
-			if (control != null)
-			{
-				control.Visible = visible;
-			}
-		}
-
-		public override string ToString()
-		{
-			return string.Format("text template {0} {1}", controlId, visible ? "shown" : "hidden");
 		}
 	}
 

@@ -645,7 +645,7 @@ namespace Welririx.UI.Web
 			{
 				return "Control " + sourceId + " is disabled or hidden.";
 			}
-			List<WebControl> raisers = All().OfType<WebControl>().Where(c => c.Attributes.Keys.Cast<string>().Any(k => k.StartsWith("On") && c.Attributes[k] == handler)).ToList();
+			List<WebControl> raisers = All().OfType<WebControl>().Where(c => Handlers(c).Contains(handler)).ToList();
 			if (raisers.Count > 0 && !raisers.Any(c => IsUsable(c, handler)))
 			{
 				return "Every control that raises " + handler + " is disabled or hidden.";
@@ -656,6 +656,12 @@ namespace Welririx.UI.Web
 				return "No menu item of the selected node that the user has the access of raises " + handler + ".";
 			}
 			return null;
+		}
+
+		/// <summary>The handlers a control raises: the values of its On... attributes.</summary>
+		private static IEnumerable<string> Handlers(WebControl control)
+		{
+			return control.Attributes.Keys.Cast<string>().Where(k => k.StartsWith("On")).Select(k => control.Attributes[k]);
 		}
 
 		/// <summary>The items of a tree node's menu that the user has the access of.</summary>
@@ -821,7 +827,7 @@ namespace Welririx.UI.Web
 			text.AppendFormat("{0} {1} ({2}){3}", Kind, Url, Applet.GetType().Name, Environment.NewLine);
 			foreach (WebControl control in All().OfType<WebControl>().Where(c => c.ID != null && !(c is GroupArea) && !(c is UserControlContainer)))
 			{
-				string events = string.Join(", ", control.Attributes.Keys.Cast<string>().Where(k => k.StartsWith("On")).Select(k => control.Attributes[k]));
+				string events = string.Join(", ", Handlers(control));
 				string flags = (control.Enabled ? string.Empty : " disabled") + (IsHidden(control) ? " hidden" : string.Empty)
 					+ (string.Equals(control.Attributes["Required"], "true", StringComparison.OrdinalIgnoreCase) ? " required" : string.Empty)
 					+ (events.Length > 0 ? " -> " + events : string.Empty);
