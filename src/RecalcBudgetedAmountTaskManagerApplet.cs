@@ -217,9 +217,9 @@ namespace Welririx.Billing
 			Result result = Result.Success;
 			condition = null;
 			// The condition handed back is the one held in state, which GetControlValues has just
-			// refreshed from the edit boxes.
+			// refreshed from the edit boxes; an invalid code hands back none.
 			result = GetControlValues();
-			result = GetRecalcBudgetedAmountRunStateValue(RecalcBudAmtTaskCondStateValue, out RecalcBudgetedAmountRunConfig);
+			result += GetRecalcBudgetedAmountRunStateValue(RecalcBudAmtTaskCondStateValue, out RecalcBudgetedAmountRunConfig);
 
 			if (result.IsSuccess)
 			{

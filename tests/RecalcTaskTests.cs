@@ -45,7 +45,7 @@ namespace Welririx.Billing.Tests
 		[InlineData("ebAccountClass", 649722200154205L, "The account class is not valid.")]
 		[InlineData("ebAccountArea", 649722200154202L, "The account area is not valid.")]
 		[InlineData("ebBillingCycle", 649722200154203L, "The billing cycle is not valid.")]
-		public void UnknownCodeStopsValidation(string box, long code, string message)
+		public void UnknownCodeStopsValidationAndCondition(string box, long code, string message)
 		{
 			AppletHost host = new AppletHost();
 			host.Open(Task, 5);
@@ -57,6 +57,9 @@ namespace Welririx.Billing.Tests
 			Result result = host.Validate();
 			Assert.Equal(code, result.Code);
 			Assert.Equal(message, result.Description);
+			string config;
+			Assert.Equal(code, host.Condition(out config).Code);
+			Assert.Null(config);
 		}
 
 		[Fact]
