@@ -1040,9 +1040,7 @@ namespace Welririx.Billing
 			// so it uses the Create right.
 			cmdCreatePlanSetup.ViewAccessId = AccIdCreate;
 
-			// StartsWith is used, so a plan code that begins with "Root" would get the root menu
-			// instead of Clone and Delete.
-			if (nodeId.StartsWith(NodeSetupsRoot))
+			if (nodeId.Equals(NodeSetupsRoot))
 			{//--Is Root Node
 				menuCommands.Add(cmdCreatePlanSetup); 
 			}
@@ -1057,7 +1055,7 @@ namespace Welririx.Billing
 				MenuCommand cmdDeletePlanSetup = new MenuCommand(menuDeleteStr, "OnSelectSetupDelete");
 				cmdDeletePlanSetup.ViewAccessId = AccIdDelete;
 				menuCommands.Add(cmdDeletePlanSetup); 
-			}// if nodeId.StartsWith(NodeSetupsRoot)
+			}// if nodeId.Equals(NodeSetupsRoot)
 
 			res += Page.AddCommand(new CmdAddTreeContextMenuCommands(TreeName, nodeId, true, menuCommands));
 
