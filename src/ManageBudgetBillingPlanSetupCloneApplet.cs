@@ -117,7 +117,7 @@ namespace Welririx.Billing
             {
                 IBudgetBillingPlanSetup budgetBillingPlanSetup =
                         CompList.GetByID(BudgetBillingPlanSetup) as IBudgetBillingPlanSetup;
-                string newSetupCode = (GetControlValue(GetDecoratedName(NewSetupCodeEditBox)).ToString());
+                string newSetupCode = (GetControlValue(GetDecoratedName(NewSetupCodeEditBox)).ToString()).Trim();
                 result += budgetBillingPlanSetup.CreateClonedSetup(newSetupCode);
                 if (result.IsSuccess)
                 {
