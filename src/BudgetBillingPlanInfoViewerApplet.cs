@@ -271,7 +271,7 @@ namespace Welririx.Billing
                         // currency with exactly two decimals, e.g. 123.456 as 123.46 in a US
                         // culture.
                         nfi = new CultureInfo(culture.Name, false).NumberFormat;
-                        nfi.NumberDecimalDigits = 2;
+                        nfi.CurrencyDecimalDigits = 2;
                         // The loaded message is a format string expecting {0} as the previous
                         // budgeted amount and {1} as the new one.
                         sMessageText = String.Format(sMessageText, previousAmount.ToString("C", nfi), budgetBillingPlan.BudgetedAmount.ToString("C", nfi));

@@ -305,7 +305,7 @@ namespace Welririx.Billing
             // A new CultureInfo with user overrides turned off is built so that the two-decimal
             // setting changes only this copy and not the shared configured culture.
             var numberFormat = new CultureInfo(ci.Name, false).NumberFormat;
-            numberFormat.NumberDecimalDigits = 2;
+            numberFormat.CurrencyDecimalDigits = 2;
 
             GroupArea gaSettlementOptionsControl = (GroupArea)FindControl(GetDecoratedName(gaSettlementOptionsId));
             if (gaSettlementOptionsControl != null)
