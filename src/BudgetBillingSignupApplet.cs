@@ -581,7 +581,7 @@ namespace Welririx.Billing
         }
       }
       //remove any warnings or query messages
-      result = enrollmentResult.GetResultChainWhereNot(r => r.Code == BudgetBillingEnrollmentResultCodes.INFOSignUpError ||
+      result += enrollmentResult.GetResultChainWhereNot(r => r.Code == BudgetBillingEnrollmentResultCodes.INFOSignUpError ||
                                                             r.Code == BudgetBillingEnrollmentResultCodes.WARNINGSignUpError);
 
       return result;
@@ -715,8 +715,7 @@ namespace Welririx.Billing
       //process the next enrollment warning if it exists
       if (queue != null && queue.Count > 0)
       {
-        // The result of showing the next warning is not kept, so this path always returns success.
-        DisplayEnrollmentWarnings(queue.Dequeue().ToString());
+        result += DisplayEnrollmentWarnings(queue.Dequeue().ToString());
       }
       // otherwise, we're ready to apply the user defined edit values and enroll
       else
