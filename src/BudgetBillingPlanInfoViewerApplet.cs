@@ -154,7 +154,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, (Int64)ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "Object failed to load in InitView.");
+                    result += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "Object failed to load in InitView.");
                 }
             }
 
@@ -197,7 +197,7 @@ namespace Welririx.Billing
         {
             Result result = Result.Success;
             IBudgetBillingPlan budgetBillingPlan = CompList.GetById<IBudgetBillingPlan>(BudgetBillingPlanComp);
-            int accountKey = (int)budgetBillingPlan.Account.AccountKey;
+            int accountKey = budgetBillingPlan.Account.AccountKey;
             // Account keys of 1 or less are not opened in the account viewer.
             if (accountKey > 1)
             {
@@ -289,7 +289,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, (Int64)ResultCodesApplet.NULLComponentInCompList, ResultSeverity.Error, "BudgetBillingPlan component is null in OnConfirmRecalculate()");
+                    result += new Result(this, ResultCodesApplet.NULLComponentInCompList, ResultSeverity.Error, "BudgetBillingPlan component is null in OnConfirmRecalculate()");
                 }
             }
 
@@ -358,7 +358,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, (Int64)ResultCodesApplet.NULLComponentInCompList, ResultSeverity.Error, "Settlement component is null in OnClickSettleVariance()");
+                    result += new Result(this, ResultCodesApplet.NULLComponentInCompList, ResultSeverity.Error, "Settlement component is null in OnClickSettleVariance()");
                 }
             }
             else
@@ -397,7 +397,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, (Int64)ResultCodesApplet.NULLComponentInCompList, ResultSeverity.Error, "Settlement component is null in OnConfirmSettleVariance()");
+                    result += new Result(this, ResultCodesApplet.NULLComponentInCompList, ResultSeverity.Error, "Settlement component is null in OnConfirmSettleVariance()");
                 }
             }
 
@@ -443,7 +443,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, (Int64)ResultCodesApplet.NULLComponentInCompList, ResultSeverity.Error, "BudgetBillingPlan component is null in OnClickCancelPlan()");
+                    result += new Result(this, ResultCodesApplet.NULLComponentInCompList, ResultSeverity.Error, "BudgetBillingPlan component is null in OnClickCancelPlan()");
                 }
 
             }
@@ -670,7 +670,7 @@ namespace Welririx.Billing
             }
             catch (Exception e)
             {
-                result += new Result(this, (Int64)ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "DrawBudgetedAmountChart()." + e.Message, e);
+                result += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "DrawBudgetedAmountChart()." + e.Message, e);
             }
 
             return result;
@@ -700,7 +700,7 @@ namespace Welririx.Billing
             }
             catch (Exception e)
             {
-                result += new Result(this, (Int64)ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "SetControlsValues()." + e.Message, e);
+                result += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "SetControlsValues()." + e.Message, e);
             }
             return result;
         }
@@ -771,7 +771,7 @@ namespace Welririx.Billing
             }
             catch (Exception e)
             {
-                result += new Result(this, (Int64)ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "LoadSettlementScheduleSubgrid()." + e.Message);
+                result += new Result(this, ResultCodesApplet.FAILEDOperation, ResultSeverity.Error, "LoadSettlementScheduleSubgrid()." + e.Message);
             }
 
             return result;

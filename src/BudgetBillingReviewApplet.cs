@@ -566,7 +566,7 @@ namespace Welririx.Billing
 			Result result = Result.Success;
 			// The render callback expects the grid's data source to be a DataViewPager. Any other
 			// source fails this cast.
-			DataTable bbPlans = ((DataViewPager)(object)grid.DataSource).Table.DataTable;
+			DataTable bbPlans = ((DataViewPager)grid.DataSource).Table.DataTable;
 
 			result += PopulateBBPlanGrid(grid, bbPlans);
 		}//BBPlanDelegate

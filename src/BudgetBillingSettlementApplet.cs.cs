@@ -207,7 +207,7 @@ namespace Welririx.Billing
                 {
                     // The same error is reported whether the component is missing or the state key
                     // is absent or not above 1.
-                    result += new Result(this, (int)ResultCodesApplet.NULLComponentInCompList,
+                    result += new Result(this, ResultCodesApplet.NULLComponentInCompList,
                                          ResultSeverity.Error, "Settlement object is null in the list in OnClickOkSettle()");
                 }
             }
@@ -277,13 +277,13 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, (int)ResultCodesApplet.FAILEDOperation,
+                    result += new Result(this, ResultCodesApplet.FAILEDOperation,
                                         ResultSeverity.Error, string.Format("Failed to load settlement options information."));
                 }
             }
             else
             {
-                result += new Result(this, (int)ResultCodesApplet.NULLComponentInCompList,
+                result += new Result(this, ResultCodesApplet.NULLComponentInCompList,
                                     ResultSeverity.Error, string.Format("Settlement component is null in CompList in ShowSettlementOptions"));
             }
             return result;
@@ -345,13 +345,13 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, (int)ResultCodesApplet.ComponentIsNull,
+                    result += new Result(this, ResultCodesApplet.ComponentIsNull,
                                       ResultSeverity.Error, "DynamicGUI object is null in SetSettlementChoices()");
                 }
             }
             else
             {
-                result += new Result(this, (int)ResultCodesApplet.ControlNotFound,
+                result += new Result(this, ResultCodesApplet.ControlNotFound,
                                      ResultSeverity.Error, "Group Area gaSettlementOptions is not found in SetSettlementChoices()");
             }
 
@@ -394,7 +394,7 @@ namespace Welririx.Billing
                 }
                 else
                 {
-                    result += new Result(this, (int)ResultCodesApplet.UnableToReadResourceFile,
+                    result += new Result(this, ResultCodesApplet.UnableToReadResourceFile,
                                       ResultSeverity.Error, "Unable to read resource file in DisplayMessage().");
                 }
             }
