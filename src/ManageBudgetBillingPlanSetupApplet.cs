@@ -445,7 +445,7 @@ namespace Welririx.Billing
 				}
 				else
 				{
-					res += new Result(this, 1L, ResultSeverity.Error, "Error when validating formula in OnBudgetedAmountFormulaChange");
+					res += new Result(this, ResultCodesApplet.FAILOperation, ResultSeverity.Error, "Error when validating formula in OnBudgetedAmountFormulaChange");
 				}
 			}
 			else
@@ -480,7 +480,7 @@ namespace Welririx.Billing
 				}
 				else
 				{
-					res += new Result(this, 1L, ResultSeverity.Error, "Error when validating formula in OnEnrollmentEligibilityFormulaChange");
+					res += new Result(this, ResultCodesApplet.FAILOperation, ResultSeverity.Error, "Error when validating formula in OnEnrollmentEligibilityFormulaChange");
 				}
 			}
 			else
@@ -786,7 +786,7 @@ namespace Welririx.Billing
 				setup.HighestBackground = -7864320; //'Maroon for Highest
 				setup.HighestVariancePercentage = 200;
 				setup.HighestText = -1;
-				setup.LowBackground = -7811841; //'Lighthearted blue for Low
+				setup.LowBackground = -7811841; //'Light blue for Low
 				setup.LowVariancePercentage = 50;
 				setup.LowText = -16777215;
 				setup.LowerBackground = -16742145; //'Royal blue for Lower
